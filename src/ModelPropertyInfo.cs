@@ -12,7 +12,6 @@ namespace Elravo.Api
 {
 	using System.Collections.Generic;
 	using System.Reflection;
-    using Tools.StaticUtils;
 
 	/// <summary>
 	/// Describes one scriptable model property: how to read it, whether it can be written, and its
@@ -140,7 +139,7 @@ namespace Elravo.Api
             {
                 DataType = PropertyDataType.Strip;
                 var elemTypeInfo = aPropertyInfo.PropertyType.GetProperty(ExtendableObservableListBase.ElementTypeStaticProperty, BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-                var elemType = ((TypeInfo)elemTypeInfo.GetValue(null, null)).DotNetType;
+                var elemType = ((ModelFramework.TypeInfo)elemTypeInfo.GetValue(null, null)).DotNetType;
                 DataSubType = ToPropertyDataSubType(elemType);
             }
 			else if ((propType == typeof(ModelDependency)) || (typeof(IModelReference).IsAssignableFrom(propType)) || (typeof(BusinessModel).IsAssignableFrom(propType)))

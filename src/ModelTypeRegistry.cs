@@ -4,9 +4,6 @@ using System.Diagnostics;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
-using System.Windows.Markup;
-using Elravo.ElravoAssetRepository;
-using Elravo.Custom_Script_Editor;
 using Elravo.Models.Assets;
 using Elravo.Models.Entities;
 using Elravo.Models.General;
@@ -19,17 +16,13 @@ using Elravo.ModelFramework;
 using Elravo.ModelFramework.Custodian;
 using Elravo.ModelFramework.Types;
 using Elravo.ModelFramework.Utils;
-using Elravo.Models.General.LineHighlighting;
 using Elravo.Models.Notes;
 using Elravo.Utils;
-using Elravo.Utils.Collections;
 using Elravo.Utils.Data;
 using Elravo.Utils.Manifests;
-using Elravo.Utils.Module.AddOns;
 using Elravo.Utils.StaticUtils;
 using Elravo.Utils.Exceptions;
 using Elravo.Api.Parsing;
-using Elravo.Utils.StaticUtils.EnumHelpers;
 
 namespace Elravo.Api
 {
@@ -783,9 +776,9 @@ namespace Elravo.Api
 			{
 				ModelTypeDescriptor pmtd = sTypeDescriptorsByName[apiModelName];
 				DebugUtils.Verify(apiModelName == pmtd.TypeName, "Is it expected that typename and dictionary key are the same (type: {0})",
-						pmtd.DotNetType.FullName);
+						pmtd.DotNetType?.FullName);
 				logger.Debug("ApiModelName:    {0}", pmtd.TypeName);
-				logger.Debug("NetModelName:    {0}", pmtd.DotNetType.FullName);
+				logger.Debug("NetModelName:    {0}", pmtd.DotNetType?.FullName);
 				logger.Debug("  IsCustomizeable: {0}", pmtd.IsCustomizeable);
 				logger.Debug("  IsConnectable:   {0}", pmtd.IsConnectable);
 				logger.Debug("  Attachments?:    {0}", pmtd.CanHaveAttachments);
@@ -867,7 +860,8 @@ namespace Elravo.Api
 				}
 			}
 
-			CommandLineParams.HasSwitch("dumpmtr");
+			if (CommandLineParams.HasSwitch("dumpmtr"))
+				Dump();
 		}
 
 		public static void Initialize()

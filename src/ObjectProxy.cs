@@ -672,13 +672,13 @@ namespace Elravo.Api
 			DoWrapped(() => objectList.RemoveAtAndDispose(aIndex));
 		}
 
-		/// <summary>
-		/// This path does no IsReadOnly check of its own; when called directly from
-		/// InsertAttachmentIntoStrip nothing refuses the edit without a lock.
-		/// </summary>
 		private void InsertElementToList(FieldDescriptor aFieldDescriptor, ObjectProxy aModel, int aIndex)
 		{
 			BaseModel model = EnsureModel();
+			if (IsReadOnly)
+			{
+				throw new ElravoApiException(ErrorCode.License_Not_Editable);
+			}
 			ObjectProxy modelProxy = aModel;
 			BaseModel modelValue = modelProxy.EnsureModel();
 			var objectList = GetObjectReferenceList(aFieldDescriptor, model);
@@ -705,7 +705,7 @@ namespace Elravo.Api
 			          			case PropertyDataSubType.ModelReference:
 			          				Type constructedType = objectList.ElementType.DotNetType;
 			          				Type[] constructorParams = new Type[] {typeof (Guid)};
-			          				value = constructedType.FastCreateObject(constructorParams, new object[] {new Guid[] {modelProxy.Id}});
+			          				value = constructedType.FastCreateObject(constructorParams, new object[] {modelProxy.Id});
 			          				break;
 			          			default:
 			          				throw new ElravoApiException(ErrorCode.ObjectProxy_GetDataType_UnknownDataType);

@@ -117,6 +117,7 @@ namespace Elravo.Api
             mFieldList = new List<FieldDescriptor>();
             mSortList = new List<FieldDescriptor>();
             mGroupByField = null;
+            mExpression = null;
 
             mTokenizer = new Tokenizer();
             mTokenizer.ParseText(CommandText);

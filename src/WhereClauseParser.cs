@@ -1,7 +1,6 @@
 using System;
 using Elravo.Api.Criteria;
 using Elravo.Api.Parsing;
-using Elravo.Api.Parsing.Callbacks;
 using Elravo.Api.Parsing.Functions;
 using Elravo.Utils.Exceptions;
 

@@ -5,6 +5,7 @@ namespace Elravo.Api.Filters
     /// </summary>
     public enum CommonFilterRelation
     {
+        Undefined = 0,
         Equal = 1,
         NotEqual = 2,
         Less = 3,

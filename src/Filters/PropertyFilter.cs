@@ -153,8 +153,8 @@ namespace Elravo.Api.Filters
     {
         private HashSet<System.Guid> mObjectSet;
         /// <summary>
-        /// This field hides the base class's field of the same name and is never read here; a null
-        /// value always returns false below, including for NotEqual and ContainsNonOf.
+        /// This field hides the base class's field of the same name; it is the answer for a null
+        /// value, true for NotEqual and ContainsNonOf.
         /// </summary>
         private bool mTerminalResult;
 
@@ -172,7 +172,7 @@ namespace Elravo.Api.Filters
             var value = ModelTypeRegistry.GetModelValue(aCandidate, Field);
             if (value == null)
             {
-                return false;
+                return mTerminalResult;
             }
 
             IList strip;

@@ -154,7 +154,7 @@ namespace Elravo.Api.Filters
           return false;
 
         case CommonFilterRelation.ContainsNonOf:
-          if (aValue == null) return false;
+          if (aValue == null) return true;
           foreach (var theWord in mWords)
           {
             if (aValue.IndexOf(theWord, mComparison) >= 0) return false;
@@ -203,7 +203,7 @@ namespace Elravo.Api.Filters
         mWords = CompareText.Split(' ');
       }
       mLangId = CommonConsts.sUnlocalizedStringLanguageId;
-      // In a Field-less search, IsMatch returns this value when no string matches. For negated
+      // In a Field-less search, IsMatch returns this value when every string agrees with it. For negated
       // relations, "no text hit" means the object passes: for example, DoesNotContain "x" over the
       // texts "ab" and "cd" returns true.
       mTerminalResult = Relation == CommonFilterRelation.DoesNotContain ||
@@ -345,9 +345,9 @@ namespace Elravo.Api.Filters
         // mTerminalResult, so strings after the failure are never tested.
         try
         {
-          foreach (var theValue in GetAllModelStrings(aCandidate))
+          foreach (var theString in GetAllModelStrings(aCandidate))
           {
-            if (TestString(theValue, null)) return true;
+            if (TestString(theString, null) != mTerminalResult) return !mTerminalResult;
           }
         }
         catch{}
@@ -356,8 +356,7 @@ namespace Elravo.Api.Filters
 
       // field based search
       object theValue = ModelTypeRegistry.GetModelValue(aCandidate, Field);
-      // A null field value is a miss for every relation, including IsNotSet and the negated ones.
-      if (theValue == null) return false;
+      if (theValue == null) return TestString(null, null);
       
       // LocalizedStrings need a special treatment ...
       ElravoMultiLanguageText theText = theValue as ElravoMultiLanguageText;

@@ -293,7 +293,7 @@ namespace Elravo.Api.Parsing
 
 		/// <summary>
 		/// Returns the zero-based line containing the position. Negative positions give 0, and
-		/// positions beyond the last offset give the count of table entries minus one.
+		/// positions at or beyond the last offset give the last line.
 		/// </summary>
 		public int PosToLine(int aPosition)
 		{
@@ -302,9 +302,9 @@ namespace Elravo.Api.Parsing
 				return 0;
 			}
 
-			if (aPosition > mLineTable[mLineTable.Count-1])
+			if (aPosition >= mLineTable[mLineTable.Count-1])
 			{
-				return mLineTable.Count-1;
+				return mLineTable.Count-2;
 			}
 
 			int lLine = mLineTable.BinarySearch(aPosition);
@@ -347,7 +347,7 @@ namespace Elravo.Api.Parsing
 			string lText = (GetLine(aLineNumber) ?? String.Empty).TrimEnd(new char[0]);
 			if (aIndentionDelta > 0)
 			{
-				lText = StringUtils.FillString('\t', aSpacesPerTab) + lText;
+				lText = StringUtils.FillString('\t', aIndentionDelta) + lText;
 			}
 			
 			if ( aIndentionDelta < 0)

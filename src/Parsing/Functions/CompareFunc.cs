@@ -151,9 +151,7 @@ namespace Elravo.Api.Parsing.Functions
                 #endregion
 
                 default:
-                    // dType is always Text here, so the message does not show the field's real
-                    // type.
-                    throw new ParseException (aTokens.GetToken(0), "Invalid data-type '{0}' found in 'Compare'", dType);
+                    throw new ParseException (aTokens.GetToken(0), "Invalid data-type '{0}' found in 'Compare'", aField.DataType);
             }
         }
     }
