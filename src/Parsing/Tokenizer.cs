@@ -203,7 +203,7 @@ namespace Elravo.Api.Parsing
 
 		private Token CheckReservedWord(string aText, SimpleLexer.LexerBookmark aBookmark)
 		{
-			var lToken = new ReservedWordToken( this, mLexer );
+			var lToken = new ReservedWordToken( this, aBookmark );
 			Token lResToken = lToken;
 			if (lToken.Parse(aText))
 			{
@@ -550,7 +550,7 @@ namespace Elravo.Api.Parsing
 					if (c == Backtick)
 					{
 						var lIdentifier = mLexer.ReadDelimitedString(Backtick);
-						var lIdToken = new IdentifierToken( this, mLexer, lIdentifier ) {
+						var lIdToken = new IdentifierToken( this, lBookmark, lIdentifier ) {
 						                                                                	StartPos = lBookmark.TextPos - 1,
 						                                                                	Length = mLexer.TextPos - lBookmark.TextPos + 1,
 						                                                                	Forced = true
@@ -565,7 +565,7 @@ namespace Elravo.Api.Parsing
 						try
 						{
 							var lGuid = new Guid( lGuidAsText );
-							var lGuidToken = new ReferenceToken( this, mLexer, lGuid ) {
+							var lGuidToken = new ReferenceToken( this, lBookmark, lGuid ) {
 							                                                           	StartPos = lBookmark.TextPos - 1,
 							                                                           	Length = mLexer.TextPos - lBookmark.TextPos + 1
 							                                                           };
@@ -581,7 +581,7 @@ namespace Elravo.Api.Parsing
 					if (c == TechNamePrefix)
 					{
 						var lTechName = ReadUntilDelimiter().Trim();
-						var lTechNameToken = new ReferenceToken( this, mLexer, lTechName ) {
+						var lTechNameToken = new ReferenceToken( this, lBookmark, lTechName ) {
 						                                                                   	StartPos = lBookmark.TextPos - 1,
 						                                                                   	Length = mLexer.TextPos - lBookmark.TextPos + 1
 						                                                                   };
@@ -592,7 +592,7 @@ namespace Elravo.Api.Parsing
 					if (c == ColorPrefix)
 					{
 						var lColorText = ReadUntilDelimiter().Trim();
-						var lColorToken = new ColorToken( this, mLexer );
+						var lColorToken = new ColorToken( this, lBookmark );
 						if (!lColorToken.Parse(lColorText))
 						{
 							throw new ParseException(lBookmark, "invalid color found: {0}", lColorText);
@@ -617,7 +617,7 @@ namespace Elravo.Api.Parsing
 							}
 						}
 
-						var lLitStringTok = new LiteralStringToken( this, mLexer, lText2, lLang ) {
+						var lLitStringTok = new LiteralStringToken( this, lBookmark, lText2, lLang ) {
 						                                                                          	StartPos = lBookmark.TextPos - 1,
 						                                                                          	Length = mLexer.TextPos - lBookmark.TextPos + 1
 						                                                                          };

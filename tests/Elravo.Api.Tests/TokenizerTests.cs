@@ -66,9 +66,10 @@ namespace Elravo.Api.Tests
                          },
                          lTokens.Select(Describe));
 
-            // '*', -12, n, +3.5, '(', '.' after the block comment, and the end of stream.
-            Assert.Equal(new[] { (1, 8), (1, 39), (2, 5), (2, 10), (3, 4), (5, 16), (5, 51) },
-                         new[] { 1, 7, 9, 11, 21, 37, 52 }.Select(i => (lTokens[i].LineNumber, lTokens[i].ColumnNumber)));
+            // SELECT, '*', WHERE, `my col`, -12, n, +3.5, 'it''s', '(', {guid}, $Hero_1, #FF00FF, '.' after the block
+            // comment, and the end of stream.
+            Assert.Equal(new[] { (1, 1), (1, 8), (1, 22), (1, 28), (1, 39), (2, 5), (2, 10), (2, 38), (3, 4), (3, 9), (3, 56), (3, 71), (5, 16), (5, 51) },
+                         new[] { 0, 1, 4, 5, 7, 9, 11, 19, 21, 24, 29, 34, 37, 52 }.Select(i => (lTokens[i].LineNumber, lTokens[i].ColumnNumber)));
             Assert.True(lTokens.Last().IsEndOfStream());
         }
 
