@@ -99,12 +99,12 @@ namespace Elravo.Example
 
 			Project = new Project { DisplayName = "Sample Project", TechnicalName = "SampleProject" };
 			repository.Add(Project);
-			AssetsFolder = repository.AddChild(Project, new AssetsFolder());
-			ActorsFolder = repository.AddChild(Project, new ActorsFolder());
-			StoryFolder = repository.AddChild(Project, new StoryFolder());
-			JourneysFolder = repository.AddChild(Project, new JourneysFolder());
-			WorldsFolder = repository.AddChild(Project, new WorldsFolder());
-			NotesFolder = repository.AddChild(Project, new NotesFolder());
+			AssetsFolder = repository.AddChild(Project, new AssetsFolder { ProjPartitionModel = Reference(MyPartition) });
+			ActorsFolder = repository.AddChild(Project, new ActorsFolder { ProjPartitionModel = Reference(MyPartition) });
+			StoryFolder = repository.AddChild(Project, new StoryFolder { ProjPartitionModel = Reference(MyPartition) });
+			JourneysFolder = repository.AddChild(Project, new JourneysFolder { ProjPartitionModel = Reference(MyPartition) });
+			WorldsFolder = repository.AddChild(Project, new WorldsFolder { ProjPartitionModel = Reference(MyPartition) });
+			NotesFolder = repository.AddChild(Project, new NotesFolder { ProjPartitionModel = Reference(MyPartition) });
 
 			AddAssets();
 			AddEntities();

@@ -12,7 +12,8 @@ namespace Elravo.Api.Tests
     /// </summary>
     public class ClaimTests
     {
-        private const string Mine = "Pictures PortraitAda Sketch Heroes Ada Boris Cleo";
+        private const string Mine = "AssetsFolder Pictures PortraitAda Sketch ActorsFolder Heroes Ada Boris Cleo StoryFolder JourneysFolder WorldsFolder NotesFolder";
+        private const string Claimed = "AssetsFolder Pictures PortraitAda Sketch ActorsFolder Heroes Ada Boris Cleo StoryFolder Meeting Greeting Reply Connection JourneysFolder WorldsFolder NotesFolder";
         private const string Bobs = "Meeting Greeting Reply Connection";
         private const string Free = "Ideas PlotTwist";
 
@@ -37,14 +38,14 @@ namespace Elravo.Api.Tests
         }
 
         [Theory]
-        [InlineData("ClaimedBy(AnyOne)", Mine + " " + Bobs)]
+        [InlineData("ClaimedBy(AnyOne)", Claimed)]
         [InlineData("ClaimedBy(noone)", Free)]
         [InlineData("ClaimedBy(AnyOf, 'bob')", Bobs)]
-        [InlineData("ClaimedBy(ANYOF, 'Nobody', 'ANN', 'Bob')", Mine + " " + Bobs)]
+        [InlineData("ClaimedBy(ANYOF, 'Nobody', 'ANN', 'Bob')", Claimed)]
         [InlineData("ClaimedBy(AnyOf, 'Nobody')", "")]
         // Unclaimed partitions match neither AnyOf nor NoneOf.
         [InlineData("ClaimedBy(NoneOf, 'BOB')", Mine)]
-        [InlineData("ClaimedBy(NoneOf, 'Nobody')", Mine + " " + Bobs)]
+        [InlineData("ClaimedBy(NoneOf, 'Nobody')", Claimed)]
         public void ClaimedByMatchesExactlyTheObjectsOfTheNamedClaims(string aCondition, string aExpected)
         {
             Assert.Equal(aExpected, Names(aCondition));
@@ -93,7 +94,6 @@ namespace Elravo.Api.Tests
             Assert.True(ApiHelper.WrapModel(SampleProject.Ada.Id).IsReadOnly);
             Assert.True(ApiHelper.WrapModel(SampleProject.Ada, true).IsReadOnly);
             Assert.True(lReadOnly("SampleProject"));
-            Assert.True(ApiHelper.WrapModel(SampleProject.ActorsFolder).IsReadOnly);
             Assert.True(lReadOnly("Meeting"));
             Assert.True(lReadOnly("PlotTwist"));
         }

@@ -318,8 +318,9 @@ namespace Elravo.Api.Tests
         }
 
         [Fact]
-        public void ACalculatedPropertyOrANonImagePreviewIsRefused()
+        public void ACalculatedOrReadOnlyPropertyOrANonImagePreviewIsRefused()
         {
+            Assert.Equal(ErrorCode.ReadonlyModelProperty, Refusal(() => Proxy(SampleProject.ActorsFolder).SetDisplayName("Cast")));
             Assert.Equal(ErrorCode.CalculatedModelProperty, Refusal(() => Proxy(SampleProject.Portrait)["FileSize"] = 1));
             Assert.Equal(ErrorCode.ObjectProxy_SetPreviewImage_MustBeImage, Refusal(() => Proxy(SampleProject.Ada).SetPreviewImage(Proxy(SampleProject.Cleo))));
             Assert.Equal(SampleProject.Portrait.Id, SampleProject.Ada.PreviewImageAsset.Guid);

@@ -4,7 +4,7 @@ using Elravo.ModelFramework.Attributes;
 
 namespace Elravo.Models.General
 {
-	public abstract class SystemFolder : HierarchicalModel
+	public abstract class SystemFolder : BusinessModel
 	{
 		protected SystemFolder(string aDisplayName)
 		{
