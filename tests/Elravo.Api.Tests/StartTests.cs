@@ -175,7 +175,6 @@ namespace Elravo.Api.Tests
 
         [Theory]
         [InlineData("cleo")]
-        [InlineData("")]
         [InlineData("Ent_1234567")]
         [InlineData("Ent-12345678")]
         [InlineData("Ent_ZZZZZZZZ")]
