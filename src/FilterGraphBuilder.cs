@@ -110,14 +110,15 @@ namespace Elravo.Api
             foreach (var lToken in aList.Terms)
             {
                 // The new list must be created before the switch because the Filter case appends
-                // to it. The OrNodeList case replaces it with the list that AddOrList returns.
+                // to it. The list cases replace it with the list that AddAndList or AddOrList returns.
                 lPreceedingNodes = lCurrentNodes;
                 lCurrentNodes = new List<FilterBase>();
 
                 switch (lToken.Type)
                 {
                     case CriteriaType.AndNodeList:
-                        throw new InvalidOperationException("It is unexpected to have an AND list within an AND list");
+                        lCurrentNodes = AddAndList(lToken as AndCriteriaList, lPreceedingNodes);
+                        break;
                     case CriteriaType.OrNodeList:
                         lCurrentNodes = AddOrList(lToken as OrCriteriaList, lPreceedingNodes);
                         break;
@@ -157,7 +158,8 @@ namespace Elravo.Api
                         lCurrentNodes.AddRange(lListNodes);
                         break;
                     case CriteriaType.OrNodeList:
-                        throw new InvalidOperationException("It is unexpected to have an OR list within an OR list");
+                        lCurrentNodes.AddRange(AddOrList(lToken as OrCriteriaList, aPreceedingNodes));
+                        break;
                     case CriteriaType.Filter:
                         lFilter = ((FilterCriteria)lToken).SearchFilter;
                         mSearcher.AddFilter(lFilter);

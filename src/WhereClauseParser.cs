@@ -144,7 +144,7 @@ namespace Elravo.Api
 			while ( IsOrToken( ) )
 			{
 				mCurrentIdx += 1;
-				lTermList.Terms.Add( BooleanTerm( ) );
+				lTermList.Terms.Add( BooleanTerm( ) ?? throw new ParseException( mTokenizer.GetToken( mCurrentIdx - 1 ), "Expected a condition after OR" ) );
 			}
 
 			// A single term is returned without its OR wrapper, so simple queries do not produce
@@ -164,7 +164,7 @@ namespace Elravo.Api
 			while ( IsAndToken( ) )
 			{
 				mCurrentIdx += 1;
-				lFactorList.Terms.Add( BooleanFactor( ) );
+				lFactorList.Terms.Add( BooleanFactor( ) ?? throw new ParseException( mTokenizer.GetToken( mCurrentIdx - 1 ), "Expected a condition after AND" ) );
 			}
 
 			if ( lFactorList.Terms.Count == 1 )

@@ -157,11 +157,10 @@ namespace Elravo.Api.Filters
 
         private Boolean CheckPartition(ProjPartitionModel aPartition)
         {
-            // When any GUIDs are given, they are compared with the partition id and locker names
-            // are ignored.
-            if (LockerGuids.Count > 0)
+            // A partition matches when its id is among the GUIDs or its owner among the names.
+            if (LockerGuids.Contains(aPartition.Id))
             {
-                return LockerGuids.Contains(aPartition.Id);
+                return true;
             }
 
             String lockerName;

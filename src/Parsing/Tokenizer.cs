@@ -180,7 +180,7 @@ namespace Elravo.Api.Parsing
 				var lFloatNumToken = new FloatNumberToken( this, lBookmark ) {
 				                                                             	Length = mLexer.TextPos - lBookmark.TextPos,
 				                                                             	StartPos = lBookmark.TextPos,
-				                                                             	NumberValue = Convert.ToDouble( lBuf.ToString( ) ),
+				                                                             	NumberValue = Convert.ToDouble( lBuf.ToString( ), System.Globalization.CultureInfo.InvariantCulture ),
 				                                                             	TypeSpecifier = lType
 				                                                             };
 				return lFloatNumToken;

@@ -52,9 +52,9 @@ namespace Elravo.Api.Tests
         }
 
         [Fact]
-        public void ClaimedByGuidsMatchThePartitionsAndOverrideTheNames()
+        public void ClaimedByGuidsMatchThePartitionsBesideTheNames()
         {
-            Assert.Equal(Bobs, Names("ClaimedBy(AnyOf, {" + SampleProject.BobsPartition.Id + "}, 'Ann')"));
+            Assert.Equal(Claimed, Names("ClaimedBy(AnyOf, {" + SampleProject.BobsPartition.Id + "}, 'Ann')"));
             Assert.Equal(Mine, Names("ClaimedBy(NoneOf, {" + SampleProject.BobsPartition.Id + "})"));
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Elravo.Example;
 using Elravo.Utils.Exceptions;
@@ -60,6 +61,21 @@ namespace Elravo.Api.Tests
         }
 
         [Fact]
+        public void FloatComparison_ReadsTheDecimalPointInAnyCulture()
+        {
+            var lCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("Ada,Boris", Names(cHeroes + "Weight > 50.5"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = lCulture;
+            }
+        }
+
+        [Fact]
         public void SlotComparison_TakesAGuid()
         {
             Assert.Equal("Ada", Names(cHeroes + "PreviewImageAsset = {" + SampleProject.Portrait.Id + "}"));
@@ -69,6 +85,7 @@ namespace Elravo.Api.Tests
         [Theory]
         [InlineData("Compare(DisplayName, contains, 'RI')", "Boris")]
         [InlineData("Compare(DisplayName, contains, 'RI', 'case-sensitive')", "")]
+        [InlineData("Compare(DisplayName, contains, 'THE', 'case-insensitive')", "Ada,Boris,Cleo")]
         [InlineData("Compare(DisplayName, not contains, 'the')", "Heroes")]
         [InlineData("Compare(DisplayName, begins, 'c')", "Cleo")]
         [InlineData("Compare(DisplayName, not begins, 'c')", "Heroes,Ada,Boris")]
@@ -140,6 +157,8 @@ namespace Elravo.Api.Tests
         [InlineData("ObjectType(eq, Entity) AND (Color = Red OR Color = Green) AND ShortId > 1", "Boris")]
         [InlineData("(ShortId = 1 OR ShortId = 2) AND (IsPlayer = false OR Disposition = Friendly)", "Ada,Boris")]
         [InlineData("ShortId = 3 OR (ShortId < 3 AND (IsPlayer OR Disposition = Hostile))", "Ada,Boris,Cleo")]
+        [InlineData("(ShortId > 0 AND ShortId < 3) AND IsPlayer = false", "Boris")]
+        [InlineData("(ShortId = 1 OR ShortId = 2) OR ShortId = 3", "Ada,Boris,Cleo")]
         public void Combining_FollowsAndBeforeOrAndParentheses(string aCondition, string aExpected)
         {
             Assert.Equal(aExpected, Names(cHeroes + aCondition));
@@ -174,6 +193,8 @@ namespace Elravo.Api.Tests
         [InlineData("ObjectType(eq, Unicorn)", 16, "'Unicorn' is no known model type")]
         [InlineData("ObjectType(eq, Entity, Pin)", 16, "Only one element")]
         [InlineData("(ShortId = 1", 13, "more opening than closing")]
+        [InlineData("IsPlayer AND", 10, "Expected a condition after AND")]
+        [InlineData("IsPlayer OR", 10, "Expected a condition after OR")]
         public void Condition_ReportsTheReasonAndPosition(string aCondition, int aColumn, string aReason)
         {
             var lException = Assert.Throws<ParseException>(() => new Query(cHeroes + "\n" + aCondition).ExecuteReader());

@@ -107,9 +107,8 @@ namespace Elravo.Api.Parsing.Functions
                             throw new ParseException(tkn, "Additional option for text compares require them to be written as literal string. but found '{0}'", tkn.Value);
                         }
                         position++;
-                        // Any option containing an "s" in any case turns case sensitivity on, e.g.
-                        // 'case-sensitive' or just 's'; other text leaves it off.
-                        textQuery.IsCaseSensitive = (txtTkn.LiteralText.IndexOf("s", StringComparison.InvariantCultureIgnoreCase) >= 0);
+                        // 'case-sensitive' in any case turns case sensitivity on; other text leaves it off.
+                        textQuery.IsCaseSensitive = txtTkn.LiteralText.Equals("case-sensitive", StringComparison.InvariantCultureIgnoreCase);
                     }
 
                     // Anything left after the option is rejected.
