@@ -1,5 +1,8 @@
 namespace Elravo.Api
 {
+    /// <summary>
+    /// The reason an ElravoApiException gives.
+    /// </summary>
     public enum ErrorCode
     {
         InternalProblem,

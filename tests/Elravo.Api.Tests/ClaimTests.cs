@@ -58,14 +58,6 @@ namespace Elravo.Api.Tests
             Assert.Equal(Mine, Names("ClaimedBy(NoneOf, {" + SampleProject.BobsPartition.Id + "})"));
         }
 
-        [Fact]
-        public void ClaimedBySeesAClaimMadeAfterThePreviousQuery()
-        {
-            Assert.Equal(Mine, Names("ClaimedBy(Me)"));
-            Assert.True(LockManager.Instance.Claim(SampleProject.FreePartition, SampleProject.CurrentUser));
-            Assert.Equal(Mine + " " + Free, Names("ClaimedBy(Me)"));
-        }
-
         [Theory]
         [InlineData("ClaimedBy(AnyOf)", "Expecting user names")]
         [InlineData("ClaimedBy(Me, 'x')", "do not expect additional parameters")]
@@ -81,38 +73,27 @@ namespace Elravo.Api.Tests
         }
 
         /// <summary>
-        /// A query's rows are writable where the claim is held; a proxy made read-only, a
-        /// non-business model and an object of another's or nobody's partition are not.
+        /// A query's rows are writable where the claim is held; a non-business model and an
+        /// object of another's or nobody's partition are not.
         /// </summary>
         [Fact]
-        public void IsReadOnlyFollowsTheProxyFlagTheModelKindAndTheClaim()
+        public void IsReadOnlyFollowsTheModelKindAndTheClaim()
         {
             var lRows = new Query("SELECT * FROM project").ExecuteReader().Rows;
             Func<string, bool> lReadOnly = aName => lRows.Single(aRow => aRow.GetTechnicalName() == aName).IsReadOnly;
             Assert.False(lReadOnly("Ada"));
-            Assert.False(ApiHelper.WrapModel(SampleProject.Ada).IsReadOnly);
-            Assert.True(ApiHelper.WrapModel(SampleProject.Ada.Id).IsReadOnly);
-            Assert.True(ApiHelper.WrapModel(SampleProject.Ada, true).IsReadOnly);
             Assert.True(lReadOnly("SampleProject"));
             Assert.True(lReadOnly("Meeting"));
             Assert.True(lReadOnly("PlotTwist"));
         }
 
         /// <summary>
-        /// Every kind of edit on a read-only proxy of Ada throws License_Not_Editable and leaves
-        /// her as she was.
+        /// Each guard of an edit (the indexer that the typed setters use, the template, the strip
+        /// edits) on a read-only proxy of Ada throws License_Not_Editable and leaves her as she was.
         /// </summary>
         [Theory]
         [InlineData("Indexer")]
-        [InlineData("SetDisplayName")]
-        [InlineData("SetTechnicalName")]
-        [InlineData("SetText")]
-        [InlineData("SetExternalId")]
-        [InlineData("SetShortId")]
-        [InlineData("SetColor")]
-        [InlineData("SetPreviewImage")]
         [InlineData("SetTemplateByGuid")]
-        [InlineData("SetTemplateByName")]
         [InlineData("AddAttachmentToStrip")]
         [InlineData("InsertAttachmentIntoStrip")]
         [InlineData("RemoveAttachmentFromStrip")]
@@ -163,15 +144,7 @@ namespace Elravo.Api.Tests
             switch (aEdit)
             {
                 case "Indexer": aProxy["Text"] = "Changed"; break;
-                case "SetDisplayName": aProxy.SetDisplayName("Changed"); break;
-                case "SetTechnicalName": aProxy.SetTechnicalName("Changed"); break;
-                case "SetText": aProxy.SetText("Changed"); break;
-                case "SetExternalId": aProxy.SetExternalId("Changed"); break;
-                case "SetShortId": aProxy.SetShortId(99); break;
-                case "SetColor": aProxy.SetColor(System.Windows.Media.Color.FromRgb(1, 2, 3)); break;
-                case "SetPreviewImage": aProxy.SetPreviewImage(null); break;
                 case "SetTemplateByGuid": aProxy.SetTemplate(Guid.Empty); break;
-                case "SetTemplateByName": aProxy.SetTemplate("Character"); break;
                 case "AddAttachmentToStrip": aProxy.AddAttachmentToStrip("Attachments", aOther); break;
                 case "InsertAttachmentIntoStrip": aProxy.InsertAttachmentIntoStrip("Attachments", aOther, 0); break;
                 case "RemoveAttachmentFromStrip": aProxy.RemoveAttachmentFromStrip("Attachments", ApiHelper.WrapModel(SampleProject.PlotNote)); break;

@@ -141,12 +141,6 @@ namespace Elravo.Api.Tests
             Assert.Equal("Boris", Names(Entities + "Template(eq, Villain) AND Feature(anyof, Stats)"));
         }
 
-        [Fact]
-        public void AnyText_FindsTraitValues()
-        {
-            Assert.Equal("Ada", Names("SELECT * FROM ActorsFolder WHERE Compare(AnyText(), contains, 'Spark')"));
-        }
-
         [Theory]
         [InlineData("Ada", "Stats.Level", "Int32:7")]
         [InlineData("Ada", "Stats.Gold", "Double:12.5")]

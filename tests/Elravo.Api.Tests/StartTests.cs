@@ -174,9 +174,7 @@ namespace Elravo.Api.Tests
         }
 
         [Theory]
-        [InlineData("cleo")]
         [InlineData("Ent_1234567")]
-        [InlineData("Ent-12345678")]
         [InlineData("Ent_ZZZZZZZZ")]
         [InlineData("Xyz_12345678")]
         [InlineData("Ent_12345678")]

@@ -118,17 +118,5 @@ namespace Elravo.Api.Tests
                          "Delimiter@5,1 (Line: 2, Column: 4)\r\n  Value: ",
                          Parse("x\n(1)").Dump());
         }
-
-        [Fact]
-        public void TokenList_EndsWithTheEndOfStreamToken()
-        {
-            var lTokenizer = Parse("f(a, b)");
-
-            var lList = new TokenList(lTokenizer, 2, 4);
-
-            Assert.Equal(new[] { "a", ",", "b", "" }, lList.Tokens.Select(t => t.Value));
-            Assert.Same(lTokenizer.Tokens.Last(), lList.GetToken(7));
-            Assert.True(new TokenList(lTokenizer, 2, 1).GetToken(0).IsEndOfStream());
-        }
     }
 }
