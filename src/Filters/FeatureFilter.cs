@@ -74,12 +74,12 @@ namespace Elravo.Api.Filters
         }
 
         /// <summary>
-        /// Counts template features whose home feature is in the set. Two features sharing one home
-        /// each count, so ContainsAll could be satisfied by count alone without covering every id.
+        /// Counts the distinct home features of the template that are in the set, so two features
+        /// sharing one home count once.
         /// </summary>
         private int CountFeatures(ModelTemplate aTemplate, HashSet<Guid> aFeatureSet)
         {
-            var count = 0;
+            var found = new HashSet<Guid>();
 
             foreach (var feature in aTemplate.Features)
             {
@@ -87,11 +87,11 @@ namespace Elravo.Api.Filters
 
                 if (aFeatureSet.Contains(homeId))
                 {
-                    count++;
+                    found.Add(homeId);
                 }
             }
 
-            return count;
+            return found.Count;
         }
 
         /// <summary>

@@ -75,9 +75,9 @@ namespace Elravo.Api.Filters
             // With an empty ObjectGuids the primary Guid is Empty, so Equal then matches only
             // unset slots.
             mPrimaryObjectGuid = ObjectGuids.Count > 0 ? ObjectGuids.First() : System.Guid.Empty;
-            // A missing value counts as a match only for the negative relations, since an absent
-            // reference can't equal or contain anything.
-            mTerminalResult = Relation == CommonFilterRelation.NotEqual || Relation == CommonFilterRelation.ContainsNonOf;
+            // A missing value counts as a match only for IsNotSet and the negative relations, since
+            // an absent reference can't equal or contain anything.
+            mTerminalResult = Relation == CommonFilterRelation.NotEqual || Relation == CommonFilterRelation.ContainsNonOf || Relation == CommonFilterRelation.IsNotSet;
             base.Initialize();
         }
 
@@ -201,6 +201,8 @@ namespace Elravo.Api.Filters
                     {
                         return false;
                     }
+                    // Each searched Guid pairs with one strip entry, so repeats must agree too.
+                    var unpaired = new List<System.Guid>(ObjectGuids);
                     foreach (var t in strip)
                     {
                         var  objectGuid = GetObjectGuid(t);
@@ -208,7 +210,7 @@ namespace Elravo.Api.Filters
                         {
                             return false;
                         }
-                        if (!mObjectSet.Contains(objectGuid))
+                        if (!unpaired.Remove(objectGuid))
                         {
                             return false;
                         }
@@ -225,6 +227,8 @@ namespace Elravo.Api.Filters
                     {
                         return true;
                     }
+                    // Each searched Guid pairs with one strip entry, so repeats must agree too.
+                    var unpaired = new List<System.Guid>(ObjectGuids);
                     foreach (var t in strip)
                     {
                         var  objectGuid = GetObjectGuid(t);
@@ -232,7 +236,7 @@ namespace Elravo.Api.Filters
                         {
                             return true;
                         }
-                        if (!mObjectSet.Contains(objectGuid))
+                        if (!unpaired.Remove(objectGuid))
                         {
                             return true;
                         }

@@ -134,9 +134,7 @@ namespace Elravo.Api.Filters
         case CommonFilterRelation.DoesNotMatchRegex:
           return aValue == null || mRegEx == null || !mRegEx.IsMatch(aValue);
 
-        // Each word comes from splitting on single spaces, so "a  b" produces an empty word, which
-        // IndexOf finds at 0 in every non-null string. ContainsAll then depends only on the other
-        // words, and ContainsAny is always true.
+        // Each word comes from splitting on spaces; empty words are dropped.
         case CommonFilterRelation.ContainsAll:
           if (aValue == null) return false;
           foreach (var theWord in mWords)
@@ -200,7 +198,7 @@ namespace Elravo.Api.Filters
           Relation == CommonFilterRelation.ContainsNonOf)
       {
         // mWords is set only for the word relations; the other relations never read it.
-        mWords = CompareText.Split(' ');
+        mWords = CompareText.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
       }
       mLangId = CommonConsts.sUnlocalizedStringLanguageId;
       // In a Field-less search, IsMatch returns this value when every string agrees with it. For negated

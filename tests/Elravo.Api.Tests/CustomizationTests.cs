@@ -119,7 +119,7 @@ namespace Elravo.Api.Tests
 
         /// <summary>
         /// A second template that shares "Stats": trait fields resolve on both, and the template
-        /// and feature lists tell the two apart.
+        /// and feature lists tell the two apart. Cleo's template holds "Stats" twice and no "Magic".
         /// </summary>
         [Fact]
         public void SecondTemplateSharingAFeature_IsFoundByTraitsTemplatesAndFeatures()
@@ -132,6 +132,8 @@ namespace Elravo.Api.Tests
             lBoris.SetTemplate("Villain");
             lBoris["Stats.Level"] = 4;
             lBoris["Magic.Mana"] = 9.5;
+            AddTemplate("Twin", typeof(Entity), SampleProject.StatsFeature, SampleProject.StatsFeature);
+            P("Cleo").SetTemplate("Twin");
 
             Assert.Equal("Ada,Boris", Names(Entities + "Stats.Level > 3"));
             Assert.Equal("Boris", Names(Entities + "Magic.Mana > 9"));

@@ -94,6 +94,7 @@ namespace Elravo.Api.Tests
         [InlineData("Compare(DisplayName, matches, '^[AC].* the ')", "Ada,Cleo")]
         [InlineData("Compare(DisplayName, not matches, 'the')", "Heroes")]
         [InlineData("Compare(DisplayName, anyof, 'Grim Wise')", "Boris,Cleo")]
+        [InlineData("Compare(DisplayName, anyof, 'Grim  Wise ')", "Boris,Cleo")]
         [InlineData("Compare(DisplayName, noneof, 'Grim Wise')", "Heroes,Ada")]
         [InlineData("Compare(DisplayName, allof, 'the grim')", "Boris")]
         [InlineData("Compare(DisplayName, eq, 'HEROES')", "Heroes")]
