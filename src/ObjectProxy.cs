@@ -426,6 +426,10 @@ namespace Elravo.Api
 			}
 
 			ICustomizableModel cmodel = model as ICustomizableModel;
+			if (cmodel.FeatureStorage.OriginTemplate == null)
+			{
+				return System.Guid.Empty;
+			}
 			return cmodel.FeatureStorage.OriginTemplate.Guid;
 		}
 

@@ -212,9 +212,9 @@ namespace Elravo.Api
             {
                 throw new ParseException(token, "Expecting 'FROM' clause, but found '{0}'", token.Value);
             }
+            aTokenIndex++;
 
-            // The index still points at SET, so any UPDATE reaching here with text after the
-            // starting point fails this check.
+            // No assignment list is read after SET, so any text after it fails this check.
             EnsureEndOfQuery(aTokenIndex);
         }
 
@@ -439,8 +439,10 @@ namespace Elravo.Api
                         // other names must be registered system folders.
                         if (mStartingPoint.Value.Equals("project", StringComparison.InvariantCultureIgnoreCase))
                         {
-                            // Unlike the default above, this reads the current project without a
-                            // null check.
+                            if (RootModel.Instance.CurrentProjectInterface == null)
+                            {
+                                throw new ParseException(mTokenizer.GetToken(mStartingPointTokenIndex), "No project is open");
+                            }
                             startId = RootModel.Instance.CurrentProjectInterface.Id;
                         }
                         else
