@@ -503,7 +503,7 @@ namespace Elravo.Api.Parsing
 		public void ParseText(string aText)
 		{
 			string lText = StringUtils.NormalizeNewLines(aText, "\n");
-			var arrLines = StringUtils.SplitAndTrim(lText, "\n");
+			var arrLines = lText.Split('\n');
 
 			mLineTable.Clear();
 			mLineTable.Add(0);

@@ -63,9 +63,10 @@ namespace Elravo.Api.Parsing.Functions
             if (stringToken != null)
             {
                 DateTime parsedTime;
-                // AssumeUniversal reads strings without an offset as UTC, and NoCurrentDateDefault
-                // keeps the time-only format from taking today's date.
-                if (DateTime.TryParseExact(stringToken.LiteralText, sDateFormats, new CultureInfo("en-US"), DateTimeStyles.AssumeUniversal | DateTimeStyles.AllowWhiteSpaces | DateTimeStyles.NoCurrentDateDefault, out parsedTime))
+                // AssumeUniversal reads strings without an offset as UTC, AdjustToUniversal keeps the
+                // result in UTC, and NoCurrentDateDefault keeps the time-only format from taking
+                // today's date.
+                if (DateTime.TryParseExact(stringToken.LiteralText, sDateFormats, new CultureInfo("en-US"), DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal | DateTimeStyles.AllowWhiteSpaces | DateTimeStyles.NoCurrentDateDefault, out parsedTime))
                 {
                     filter.DateTime = parsedTime;
                     filter.Name = String.Format("CompareDateTime({0}, {1}, {2})", aField.ToString(), filter.Relation, filter.DateTime.ToString("s"));

@@ -17,19 +17,5 @@ namespace Elravo.Utils.StaticUtils
         {
             return aText.Replace("\r\n", "\n").Replace('\r', '\n').Replace("\n", aNewLine);
         }
-
-        /// <summary>
-        /// Splits at the separator after trimming one separator from the end of the text. The
-        /// parts keep their full length, since callers compute text offsets from them.
-        /// </summary>
-        public static string[] SplitAndTrim(string aText, string aSeparator)
-        {
-            if (aText.EndsWith(aSeparator, StringComparison.Ordinal))
-            {
-                aText = aText.Substring(0, aText.Length - aSeparator.Length);
-            }
-
-            return aText.Split(new[] { aSeparator }, StringSplitOptions.None);
-        }
     }
 }
