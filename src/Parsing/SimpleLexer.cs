@@ -11,7 +11,7 @@ namespace Elravo.Api.Parsing
     /// </summary>
     public class SimpleLexer : IPositionedItem
     {
-        private const char cEndOfText = '\u001A';
+        internal const char cEndOfText = '\u001A';
 
         private readonly string mText;
         private int mPos;

@@ -83,8 +83,8 @@ namespace Elravo.Api.Parsing
                 return false;
             }
 
-            // End of stream is an empty delimiter or the single character 0x1A.
-            return string.IsNullOrEmpty(dt.Value) || dt.Value == string.Empty + (char)0x1a;
+            // End of stream is an empty delimiter or the lexer's end-of-text character.
+            return string.IsNullOrEmpty(dt.Value) || dt.Value == SimpleLexer.cEndOfText.ToString();
         }
 
 

@@ -108,7 +108,7 @@ namespace Elravo.Api.Parsing
 
 			// The last character read stops the word, so it is pushed back to be tokenized next.
 			// The exception is the end-of-text marker at end of input.
-			if ( c != '\u001A' || !mLexer.EndReached( ) )
+			if ( c != SimpleLexer.cEndOfText || !mLexer.EndReached( ) )
 			{
 				mLexer.PushBack(c);
 			}
