@@ -202,8 +202,8 @@ namespace Elravo.Api
 				}
 			}
 
-			// Reaching this point means the template check passed but no trait matched. The shown
-			// code treats that as unexpected and still returns null outside debug checks.
+			// Reaching this point means the template check passed but no trait matched. That is
+			// unexpected; it is reported and null is returned.
 			DebugUtils.Fail("The field should already have been found - check code");
 			return null;
 		}

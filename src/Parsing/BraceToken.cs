@@ -7,8 +7,8 @@ using Elravo.Utils.Exceptions;
 namespace Elravo.Api.Parsing
 {
     /// <summary>
-    /// A single-character bracket token. MatchingBrace starts as null here, and nothing shown sets
-    /// it.
+    /// A single-character bracket token. MatchingBrace stays null until the tokenizer pairs the
+    /// brace with its partner.
     /// </summary>
     public class BraceToken : Token
     {

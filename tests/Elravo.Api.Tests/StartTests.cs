@@ -10,8 +10,8 @@ using Xunit;
 namespace Elravo.Api.Tests
 {
     /// <summary>
-    /// J1 start, J3 select from a starting point, J9 non-query statements, J10 lookup, and the
-    /// errors of the start and the FROM clause (J8).
+    /// The start, select from a starting point, non-query statements, lookup, and the errors of
+    /// the start and the FROM clause.
     /// </summary>
     public class StartTests
     {

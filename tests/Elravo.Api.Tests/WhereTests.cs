@@ -8,8 +8,8 @@ using Xunit;
 namespace Elravo.Api.Tests
 {
     /// <summary>
-    /// WHERE on fixed properties: comparisons for every data type (J4), Compare and ObjectType
-    /// (J5), AND/OR (J7) and the condition's errors (J8). Most conditions run over the Heroes
+    /// WHERE on fixed properties: comparisons for every data type, Compare and ObjectType,
+    /// AND/OR and the condition's errors. Most conditions run over the Heroes
     /// folder: the folder itself (no colour, short id, ...), then Ada, Boris and Cleo.
     /// </summary>
     public class WhereTests
