@@ -107,23 +107,23 @@ namespace Elravo.Api
 
             FilterBase lFilter;
 
-            foreach (var lToken in aList.Terms)
+            foreach (var lTerm in aList.Terms)
             {
                 // The new list must be created before the switch because the Filter case appends
                 // to it. The list cases replace it with the list that AddAndList or AddOrList returns.
                 lPreceedingNodes = lCurrentNodes;
                 lCurrentNodes = new List<FilterBase>();
 
-                switch (lToken.Type)
+                switch (lTerm.Type)
                 {
                     case CriteriaType.AndNodeList:
-                        lCurrentNodes = AddAndList(lToken as AndCriteriaList, lPreceedingNodes);
+                        lCurrentNodes = AddAndList(lTerm as AndCriteriaList, lPreceedingNodes);
                         break;
                     case CriteriaType.OrNodeList:
-                        lCurrentNodes = AddOrList(lToken as OrCriteriaList, lPreceedingNodes);
+                        lCurrentNodes = AddOrList(lTerm as OrCriteriaList, lPreceedingNodes);
                         break;
                     case CriteriaType.Filter:
-                        lFilter = ((FilterCriteria)lToken).SearchFilter;
+                        lFilter = ((FilterCriteria)lTerm).SearchFilter;
                         mSearcher.AddFilter(lFilter);
                         lCurrentNodes.Add(lFilter);
                         lLogger.Debug("Add filter with Tag {0}", lFilter.Name);
@@ -146,22 +146,20 @@ namespace Elravo.Api
             lLogger.Debug("Starting to add a 'OR' list with {0} entries, number of preceeding nodes: {1}", aList.Terms.Count, aPreceedingNodes.Count);
 
             List<FilterBase> lCurrentNodes = new List<FilterBase>();
-            List<FilterBase> lListNodes;
             FilterBase lFilter;
 
-            foreach (var lToken in aList.Terms)
+            foreach (var lTerm in aList.Terms)
             {
-                switch (lToken.Type)
+                switch (lTerm.Type)
                 {
                     case CriteriaType.AndNodeList:
-                        lListNodes = AddAndList(lToken as AndCriteriaList, aPreceedingNodes);
-                        lCurrentNodes.AddRange(lListNodes);
+                        lCurrentNodes.AddRange(AddAndList(lTerm as AndCriteriaList, aPreceedingNodes));
                         break;
                     case CriteriaType.OrNodeList:
-                        lCurrentNodes.AddRange(AddOrList(lToken as OrCriteriaList, aPreceedingNodes));
+                        lCurrentNodes.AddRange(AddOrList(lTerm as OrCriteriaList, aPreceedingNodes));
                         break;
                     case CriteriaType.Filter:
-                        lFilter = ((FilterCriteria)lToken).SearchFilter;
+                        lFilter = ((FilterCriteria)lTerm).SearchFilter;
                         mSearcher.AddFilter(lFilter);
                         lCurrentNodes.Add(lFilter);
                         lLogger.Debug("Add filter with Tag {0}", lFilter.Name);

@@ -19,7 +19,7 @@ namespace Elravo.Api
 	/// </summary>
 	public class ModelPropertyInfo
 	{
-		private readonly PropertyInfo mPropertyType;
+		private readonly PropertyInfo mPropertyInfo;
 
 		public string Name { get; internal set; }
 
@@ -69,7 +69,7 @@ namespace Elravo.Api
 		{
             Name = aPropertyInfo.Name;
 
-			mPropertyType = aPropertyInfo;
+			mPropertyInfo = aPropertyInfo;
             
             var isReadOnly	= false;
 			if (Name == "DisplayName")
@@ -160,7 +160,7 @@ namespace Elravo.Api
         /// </summary>
         public object ConvertInt(object aValue)
         {
-            var propType = mPropertyType.PropertyType;
+            var propType = mPropertyInfo.PropertyType;
 
             if (propType == typeof(int))
             {
@@ -188,12 +188,12 @@ namespace Elravo.Api
             }
 
             // Should not happen, if it does, we need to fix some more cases above.
-            throw new Exception(string.Format("Unexpected property type '{0}' for '{1}.{2}'", propType.FullName, mPropertyType.DeclaringType.FullName, mPropertyType.Name));
+            throw new Exception(string.Format("Unexpected property type '{0}' for '{1}.{2}'", propType.FullName, mPropertyInfo.DeclaringType.FullName, mPropertyInfo.Name));
         }
 
         public object ConvertFloat(object aValue)
         {
-            var propType = mPropertyType.PropertyType;
+            var propType = mPropertyInfo.PropertyType;
 
             if (propType == typeof(float))
             {
@@ -205,7 +205,7 @@ namespace Elravo.Api
             }
 
             // Should not happen, if it does, we need to fix some more cases above.
-            throw new Exception(string.Format("Unexpected property type '{0}' for '{1}.{2}'", propType.FullName, mPropertyType.DeclaringType.FullName, mPropertyType.Name));
+            throw new Exception(string.Format("Unexpected property type '{0}' for '{1}.{2}'", propType.FullName, mPropertyInfo.DeclaringType.FullName, mPropertyInfo.Name));
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace Elravo.Api
 
 		    var category = AssetManager.GetCategory(asset);
 		    // A missing category maps to Undefined rather than null.
-		    return (category != null) ? (FileCategory.Names)(int)category.Category : FileCategory.Names.Undefined;
+		    return (category != null) ? category.Category : FileCategory.Names.Undefined;
 	    }
 
 	    public static object GetAssetState(object aModel)

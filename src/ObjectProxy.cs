@@ -397,8 +397,7 @@ namespace Elravo.Api
 				throw new ElravoApiException(ErrorCode.ObjectProxy_Model_HasNoSuchProperty, "PreviewImageAsset");
 			}
 
-			ObjectProxy previewImage = (ObjectProxy)this["PreviewImageAsset"];
-			return previewImage;
+			return (ObjectProxy)this["PreviewImageAsset"];
 		}
 
 		public void SetPreviewImage(ObjectProxy aPreviewImage)
@@ -683,8 +682,7 @@ namespace Elravo.Api
 			{
 				throw new ElravoApiException(ErrorCode.License_Not_Editable);
 			}
-			ObjectProxy modelProxy = aModel;
-			BaseModel modelValue = modelProxy.EnsureModel();
+			BaseModel modelValue = aModel.EnsureModel();
 			var objectList = GetObjectReferenceList(aFieldDescriptor, model);
 			// Index may equal Count, to append, unlike removal where it must be below Count.
 			if ((aIndex < 0) || (aIndex > objectList.Count))
@@ -709,7 +707,7 @@ namespace Elravo.Api
 			          			case PropertyDataSubType.ModelReference:
 			          				Type constructedType = objectList.ElementType.DotNetType;
 			          				Type[] constructorParams = new Type[] {typeof (Guid)};
-			          				value = constructedType.FastCreateObject(constructorParams, new object[] {modelProxy.Id});
+			          				value = constructedType.FastCreateObject(constructorParams, new object[] {aModel.Id});
 			          				break;
 			          			default:
 			          				throw new ElravoApiException(ErrorCode.ObjectProxy_GetDataType_UnknownDataType);

@@ -106,12 +106,12 @@ namespace Elravo.Api
 				{
 					return i - 1;
 				}
-				ReservedWordToken lToken2 = lToken as ReservedWordToken;
-				if ( lToken2 != null )
+				ReservedWordToken lWordToken = lToken as ReservedWordToken;
+				if ( lWordToken != null )
 				{
 					// True and False are values of the operand, not boolean connectives, so the
 					// scan keeps going past them.
-					if ( lToken2.Word != ReservedWordToken.ReservedWords.True && lToken2.Word != ReservedWordToken.ReservedWords.False )
+					if ( lWordToken.Word != ReservedWordToken.ReservedWords.True && lWordToken.Word != ReservedWordToken.ReservedWords.False )
 					{
 						return i - 1;
 					}
@@ -183,14 +183,9 @@ namespace Elravo.Api
 				return null;
 			}
 
-			Tokenizer lTokenizer = mTokenizer;
-			int lIdx = mCurrentIdx;
-			
 			// The cursor moves past the token before the token is looked at. Every branch below
 			// assumes mCurrentIdx already points at the token after it.
-			mCurrentIdx = lIdx + 1;
-			
-			Token lToken = lTokenizer.GetToken( lIdx );
+			Token lToken = mTokenizer.GetToken( mCurrentIdx++ );
 
 			if ( lToken.IsOpenParenthesis( ) )
 			{
@@ -199,18 +194,10 @@ namespace Elravo.Api
 				mNestingLevel += 1;
 				lExpression = BooleanExpression( );
 
-				Tokenizer lTokenizer2 = mTokenizer;
-				int lIdx2 = mCurrentIdx;
-			
-				mCurrentIdx = lIdx2 + 1;
-			
-				lToken = lTokenizer2.GetToken( lIdx2 );
+				lToken = mTokenizer.GetToken( mCurrentIdx++ );
 				if ( !lToken.IsCloseParenthesis( ) )
 				{
-					throw new ParseException( lToken, "Expected ')' but found '{0}'", new object[]
-						{
-							lToken.Value
-						} );
+					throw new ParseException( lToken, "Expected ')' but found '{0}'", lToken.Value );
 				}
 				// The check for a negative count should not trigger, because the decrement always
 				// follows a matched '('. It guards against a broken nesting count.
@@ -286,9 +273,7 @@ namespace Elravo.Api
 							}
 							else if ( !lSepToken.IsCloseParenthesis( ) )
 							{
-								throw new ParseException( lSepToken, "Expecting ',' or ')' but found '{0}'", new object[] {
-							                                                                       	lSepToken.Value
-							                                                                       } );
+								throw new ParseException( lSepToken, "Expecting ',' or ')' but found '{0}'", lSepToken.Value );
 							}
 						}
 
@@ -320,9 +305,7 @@ namespace Elravo.Api
 							IdentifierToken lIdTok2 = lToken as IdentifierToken;
 							if ( lIdTok2 == null )
 							{
-								throw new ParseException( lToken, "Expecting an identifier but found '{0}'", new object[] {
-							                                                                              	lToken.Value
-							                                                                              } );
+								throw new ParseException( lToken, "Expecting an identifier but found '{0}'", lToken.Value );
 							}
 							mCurrentIdx += 1;
 							// For "A.B" the first identifier becomes the feature name and the
@@ -342,15 +325,13 @@ namespace Elravo.Api
 							PropertyDataType lDataType = ModelTypeRegistry.SetupColumnType( lFieldDescriptor );
 							if ( lDataType != PropertyDataType.kBoolean )
 							{
-								throw new ParseException( lIdTok, "Boolean column expected, but column of type '{0}' found", new object[] {
-								                                                                                            	lDataType
-								                                                                                            } );
+								throw new ParseException( lIdTok, "Boolean column expected, but column of type '{0}' found", lDataType );
 							}
 
 							IDefaultRelopFunction lHandler = QueryFunctionRegistry.GetDefaultHandlerForDataType( PropertyDataType.kBoolean );
 							if (lHandler == null)
 							{
-								throw new ParseException( lIdTok, "No default handler for data-type '{0}' found", new object[] { PropertyDataType.kBoolean } );
+								throw new ParseException( lIdTok, "No default handler for data-type '{0}' found", PropertyDataType.kBoolean );
 							}
 
 							lFieldDescriptor.DataType = PropertyDataType.kBoolean;
@@ -375,9 +356,7 @@ namespace Elravo.Api
 							IDefaultRelopFunction lHandler = QueryFunctionRegistry.GetDefaultHandlerForDataType( lDataType );
 							if ( lHandler == null )
 							{
-								throw new ParseException( lIdTok, "No default handler for data-type '{0}' found", new object[] {
-								                                                                                            	lDataType
-								                                                                                            } );
+								throw new ParseException( lIdTok, "No default handler for data-type '{0}' found", lDataType );
 							}
 							int lRelOpEnd = FindRelOpEndToken();
 
@@ -396,9 +375,7 @@ namespace Elravo.Api
 				}
 				else
 				{
-					throw new ParseException( lToken, "Expected identifier but found '{0}'",new object[] {
-			                          	lToken.Value
-			                          } );
+					throw new ParseException( lToken, "Expected identifier but found '{0}'", lToken.Value );
 				}
 			}
 		}

@@ -236,7 +236,6 @@ namespace Elravo.Api.Filters
         {
           return false;
         }
-        mRegEx = new Regex(CompareText, theOptions);
       }
       return true;
     }

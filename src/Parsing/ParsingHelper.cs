@@ -185,12 +185,9 @@ namespace Elravo.Api.Parsing
         /// </summary>
         public static int ParseCustomRelation<TEnumType>(TokenList aTokenList, int aTokenIndex, out TEnumType aRelation, out bool aEndReached)
         {
-            Token lToken = aTokenList.GetToken(aTokenIndex);
-            Type lEnumType = typeof(TEnumType);
-
             aRelation = default(TEnumType);
 
-            Token lWordToken = lToken;
+            Token lWordToken = aTokenList.GetToken(aTokenIndex);
 
             IdentifierToken lIdentToken = lWordToken as IdentifierToken;
             if (lIdentToken == null)
@@ -204,7 +201,7 @@ namespace Elravo.Api.Parsing
             {
                 // Enum.Parse also accepts numeric strings, but an identifier token is required
                 // here first.
-                aRelation = (TEnumType)Enum.Parse(lEnumType, lIdentToken.Identifier, true);
+                aRelation = (TEnumType)Enum.Parse(typeof(TEnumType), lIdentToken.Identifier, true);
             }
             catch
             {

@@ -204,12 +204,11 @@ namespace Elravo.Api.Parsing
 		private Token CheckReservedWord(string aText, SimpleLexer.LexerBookmark aBookmark)
 		{
 			var lToken = new ReservedWordToken( this, aBookmark );
-			Token lResToken = lToken;
 			if (lToken.Parse(aText))
 			{
-				lResToken.StartPos = aBookmark.TextPos;
-				lResToken.Length = aText.Length;
-				return lResToken;
+				lToken.StartPos = aBookmark.TextPos;
+				lToken.Length = aText.Length;
+				return lToken;
 			}
 
 			return null;
@@ -325,16 +324,9 @@ namespace Elravo.Api.Parsing
 
 		public string GetLine(int aLineNumber)
 		{
-			try
-			{
-				int lLineLen = mLineTable[aLineNumber + 1] - mLineTable[aLineNumber];
+			int lLineLen = mLineTable[aLineNumber + 1] - mLineTable[aLineNumber];
 
-				return mLexer.GetText(mLineTable[aLineNumber], lLineLen);
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			return mLexer.GetText(mLineTable[aLineNumber], lLineLen);
 		}
 
 		public string GetLine(int aLineNumber, int aIndentionDelta)
@@ -344,7 +336,7 @@ namespace Elravo.Api.Parsing
 
 		public string GetLine(int aLineNumber, int aIndentionDelta, int aSpacesPerTab)
 		{
-			string lText = (GetLine(aLineNumber) ?? String.Empty).TrimEnd(new char[0]);
+			string lText = (GetLine(aLineNumber) ?? String.Empty).TrimEnd();
 			if (aIndentionDelta > 0)
 			{
 				lText = StringUtils.FillString('\t', aIndentionDelta) + lText;
@@ -605,7 +597,7 @@ namespace Elravo.Api.Parsing
 
 					if (c == StringDelimiter)
 					{
-						var lText2 = ReadLiteralString(c);
+						var lLiteral = ReadLiteralString(c);
 						string lLang = null;
 						if (mLexer.PeekChar() == Colon)
 						{
@@ -617,7 +609,7 @@ namespace Elravo.Api.Parsing
 							}
 						}
 
-						var lLitStringTok = new LiteralStringToken( this, lBookmark, lText2, lLang ) {
+						var lLitStringTok = new LiteralStringToken( this, lBookmark, lLiteral, lLang ) {
 						                                                                          	StartPos = lBookmark.TextPos - 1,
 						                                                                          	Length = mLexer.TextPos - lBookmark.TextPos + 1
 						                                                                          };
@@ -634,7 +626,7 @@ namespace Elravo.Api.Parsing
 					}
 
 					char lNextChar = mLexer.PeekChar();
-					string lPrefix = (String.Empty) + c;
+					string lPrefix = c.ToString();
 					if (IsDelimiter(lNextChar))
 					{
 						lPrefix = lPrefix + lNextChar;
@@ -690,12 +682,12 @@ namespace Elravo.Api.Parsing
 					mLexer.GetNextChar();
 					// The first character is read again here so that the bookmark points at the
 					// start of the word.
-					var lText2 = (c) + ReadUntilDelimiter();
+					var lWord = c + ReadUntilDelimiter();
 
-					Token lToken = CheckReservedWord(lText2, lBookmark);
+					Token lToken = CheckReservedWord(lWord, lBookmark);
 					if (lToken == null)
 					{
-						lToken = CreateIdentifier(lText2, lBookmark);
+						lToken = CreateIdentifier(lWord, lBookmark);
 					}
 
 					mTokens.Add(lToken);

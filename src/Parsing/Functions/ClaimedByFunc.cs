@@ -40,8 +40,8 @@ namespace Elravo.Api.Parsing.Functions
             { // Check if we have a list for the non params version of the operator
                 if (!isEndOfList)
                 {
-                    var tkn2 = aTokens.GetToken(nextPos);
-                    throw new ParseException(tkn2, "The 'Me', 'AnyOne' & 'NoOne' operator do not expect additional parameters but '{0}' was found.", tkn2.Value);
+                    var extraTkn = aTokens.GetToken(nextPos);
+                    throw new ParseException(extraTkn, "The 'Me', 'AnyOne' & 'NoOne' operator do not expect additional parameters but '{0}' was found.", extraTkn.Value);
                 }
                 filter.Name = string.Format("ClaimedBy( {0} )", filter.Relation);
                 return filter;

@@ -60,7 +60,6 @@ namespace Elravo.Api.Parsing.Functions
 
         public override Elravo.ModelFramework.Search.FilterBase CreateSearchFilter(FieldDescriptor aField, TokenList aTokens)
         {
-            var dType = aField.DataType;
             switch (aField.DataType)
             {
                 #region Datatype TEXT
@@ -150,7 +149,7 @@ namespace Elravo.Api.Parsing.Functions
                 #endregion
 
                 default:
-                    throw new ParseException (aTokens.GetToken(0), "Invalid data-type '{0}' found in 'Compare'", dType);
+                    throw new ParseException (aTokens.GetToken(0), "Invalid data-type '{0}' found in 'Compare'", aField.DataType);
             }
         }
     }
