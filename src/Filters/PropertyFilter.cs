@@ -194,55 +194,11 @@ namespace Elravo.Api.Filters
             switch (Relation)
             {
                 case CommonFilterRelation.Equal:
-                {
-                    // Basically a one-to-one comparison
-
-                    if (strip.Count != ObjectGuids.Count)
-                    {
-                        return false;
-                    }
-                    // Each searched Guid pairs with one strip entry, so repeats must agree too.
-                    var unpaired = new List<System.Guid>(ObjectGuids);
-                    foreach (var t in strip)
-                    {
-                        var  objectGuid = GetObjectGuid(t);
-                        if (objectGuid == System.Guid.Empty)
-                        {
-                            return false;
-                        }
-                        if (!unpaired.Remove(objectGuid))
-                        {
-                            return false;
-                        }
-                    }
-                    return true;
-                }
-
+                    return PairsOneForOne(strip);
 
                 case CommonFilterRelation.NotEqual:
-                {
                     // Basically the opposite of CommonFilterRelation.Equal
-
-                    if (strip.Count != ObjectGuids.Count)
-                    {
-                        return true;
-                    }
-                    // Each searched Guid pairs with one strip entry, so repeats must agree too.
-                    var unpaired = new List<System.Guid>(ObjectGuids);
-                    foreach (var t in strip)
-                    {
-                        var  objectGuid = GetObjectGuid(t);
-                        if (objectGuid == System.Guid.Empty)
-                        {
-                            return true;
-                        }
-                        if (!unpaired.Remove(objectGuid))
-                        {
-                            return true;
-                        }
-                    }
-                    return false;
-                }
+                    return !PairsOneForOne(strip);
 
 
                 case CommonFilterRelation.ContainsAny:
@@ -299,6 +255,32 @@ namespace Elravo.Api.Filters
                     break;
             }
             return false;
+        }
+
+        /// <summary>
+        /// A one-to-one comparison: each searched Guid pairs with one strip entry, so repeats must
+        /// agree too, and an entry without a Guid never pairs.
+        /// </summary>
+        private bool PairsOneForOne(IList aStrip)
+        {
+            if (aStrip.Count != ObjectGuids.Count)
+            {
+                return false;
+            }
+            var unpaired = new List<System.Guid>(ObjectGuids);
+            foreach (var t in aStrip)
+            {
+                var  objectGuid = GetObjectGuid(t);
+                if (objectGuid == System.Guid.Empty)
+                {
+                    return false;
+                }
+                if (!unpaired.Remove(objectGuid))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
     }
 
